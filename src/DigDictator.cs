@@ -67,6 +67,13 @@ public class DigDictator : MonoBehaviour {
 
         skyCube.SetActive(true);
 
+        // A first start, with no autosave yet, runs the tutorial on a new world.
+        if (!CubeDatabase.ins.IsAutoSaveExist)
+        {
+            StartCoroutine(BeginDigTutorial());
+            yield break;
+        }
+
         InitializeMainGameFromScratch();
     }
 

@@ -1,0 +1,5 @@
+/// <summary>
+/// Plain callbacks handed between the game's components.
+/// </summary>
+public delegate void Callback();
+public delegate void Callback<T>(T arg);
