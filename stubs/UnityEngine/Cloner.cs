@@ -39,8 +39,13 @@ namespace UnityEngine
             if (depth > 7) return;
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
-                if (f.GetValue(target) != null || f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                object value;
+                if (f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                object value = f.GetValue(target);
+                if (value != null)
+                {
+                    if (!(value is string) && !(value is IList)) FillNullFields(value, depth + 1);
+                    continue;
+                }
                 if (f.FieldType == typeof(string)) value = "";
                 else if (f.FieldType.IsArray) value = System.Array.CreateInstance(f.FieldType.GetElementType(), 0);
                 else value = System.Activator.CreateInstance(f.FieldType, true);

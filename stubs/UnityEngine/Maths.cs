@@ -273,6 +273,8 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys = new Keyframe[0];
 
+		public AnimationCurve() { }
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();

@@ -202,11 +202,10 @@ namespace UnityEngine
         internal void DestroyNow()
         {
             if (m_Destroyed) return;
-            if (activeInHierarchy) Deactivate();
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in components.ToArray()) c.DestroyComponentNow();
+            foreach (Component c in components.Skip(1).ToArray()) c.DestroyComponentNow();
             transform.SetParent(null, false);
-            m_Destroyed = true;
+            m_Destroyed = transform.m_Destroyed = true;
             Engine.allObjects.Remove(this);
         }
     }
