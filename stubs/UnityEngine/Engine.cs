@@ -18,11 +18,19 @@ namespace UnityEngine
         internal static List<Coroutine> endOfFrame = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Object> pendingDestroys = new List<Object>();
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         static readonly Dictionary<(System.Type, string), MethodInfo> methods = new Dictionary<(System.Type, string), MethodInfo>();
 
         /// <summary>Runs one frame: pending Starts, Updates, due coroutines and invokes, end-of-frame coroutines, destroys.</summary>
         public static void Step()
         {
+            // While a coroutine waits on a condition (a worker thread, say), frames keep real time.
+            if (coroutines.Any(c => !c.done && c.waitingOn is WaitUntil))
+            {
+                int left = 16 - (int)clock.ElapsedMilliseconds;
+                if (left > 0) System.Threading.Thread.Sleep(left);
+            }
+            clock.Restart();
             Time.frameCount++;
             Time.time += Time.deltaTime;
             Input.BeginFrame();
@@ -47,7 +55,7 @@ namespace UnityEngine
 
             foreach (Invocation inv in invokes.Where(i => i.time <= Time.time + 1e-4f && i.frame < Time.frameCount).ToArray())
             {
-                if (!invokes.Remove(inv) || inv.owner.m_Destroyed) continue;
+                if (!invokes.Remove(inv) || !inv.owner.gameObject.activeInHierarchy) continue;
                 MethodInfo m = Finds(inv.owner.GetType(), inv.method);
                 Guard(() => m.Invoke(inv.owner, null));
             }
@@ -120,7 +128,6 @@ namespace UnityEngine
                 return null;
             }
             var c = new Coroutine { owner = owner, routine = routine, name = name };
-            coroutines.Add(c);
             c.Advance();
             return c;
         }
@@ -139,7 +146,7 @@ namespace UnityEngine
         internal string name;
         internal bool done;
         internal int frame;
-        object waitingOn;
+        internal object waitingOn;
         float resumeTime;
 
         internal bool IsDue()
@@ -160,7 +167,12 @@ namespace UnityEngine
                 waitingOn = routine.Current;
                 frame = Time.frameCount;
                 if (waitingOn is WaitForSeconds wait) resumeTime = Time.time + wait.seconds;
-                else if (waitingOn is WaitForEndOfFrame) { Engine.endOfFrame.Add(this); return; }
+                else if (waitingOn is WaitForEndOfFrame)
+                {
+                    Engine.coroutines.Remove(this);
+                    Engine.endOfFrame.Add(this);
+                    return;
+                }
                 else if (waitingOn is WaitUntil until && until.predicate()) continue;
                 if (!Engine.coroutines.Contains(this)) Engine.coroutines.Add(this);
                 return;
