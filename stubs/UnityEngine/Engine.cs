@@ -156,27 +156,21 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Runs the body up to its next yield; a WaitUntil already met goes on at once.</summary>
+        /// <summary>Runs the body up to its next yield.</summary>
         internal void Advance()
         {
-            while (true)
+            bool more = false;
+            Engine.Guard(() => more = routine.MoveNext());
+            if (!more || done || owner.m_Destroyed) { done = true; return; }
+            waitingOn = routine.Current;
+            frame = Time.frameCount;
+            if (waitingOn is WaitForSeconds wait) resumeTime = Time.time + wait.seconds;
+            if (waitingOn is WaitForEndOfFrame)
             {
-                bool more = false;
-                Engine.Guard(() => more = routine.MoveNext());
-                if (!more || done || owner.m_Destroyed) { done = true; return; }
-                waitingOn = routine.Current;
-                frame = Time.frameCount;
-                if (waitingOn is WaitForSeconds wait) resumeTime = Time.time + wait.seconds;
-                else if (waitingOn is WaitForEndOfFrame)
-                {
-                    Engine.coroutines.Remove(this);
-                    Engine.endOfFrame.Add(this);
-                    return;
-                }
-                else if (waitingOn is WaitUntil until && until.predicate()) continue;
-                if (!Engine.coroutines.Contains(this)) Engine.coroutines.Add(this);
-                return;
+                Engine.coroutines.Remove(this);
+                Engine.endOfFrame.Add(this);
             }
+            else if (!Engine.coroutines.Contains(this)) Engine.coroutines.Add(this);
         }
     }
 
