@@ -64,7 +64,8 @@ namespace UnityEngine
                 bool missed = false;
                 for (int i = 0; i < 3 && !missed; i++)
                 {
-                    float half = 0.5f * Mathf.Abs(i == 0 ? scale.x : i == 1 ? scale.y : scale.z);
+                    // A hair wider, so a ray along the edge two boxes share hits one of them.
+                    float half = 0.50001f * Mathf.Abs(i == 0 ? scale.x : i == 1 ? scale.y : scale.z);
                     float oi = i == 0 ? o.x : i == 1 ? o.y : o.z, di = i == 0 ? d.x : i == 1 ? d.y : d.z;
                     if (Mathf.Abs(di) < 1e-9f) { missed = oi < -half || oi > half; continue; }
                     float t1 = (-half - oi) / di, t2 = (half - oi) / di;
