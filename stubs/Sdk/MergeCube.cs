@@ -68,11 +68,9 @@ namespace MergeCube
         void Awake() { instance = this; }
 
         public bool isRecording { get; private set; }
-        public string fileName { get; private set; }
 
         public void StartRec(string fileName, System.Action onSaved)
         {
-            this.fileName = fileName;
             this.onSaved = onSaved;
             isRecording = true;
         }

@@ -8,21 +8,18 @@ public class MergeMultiTarget : MonoBehaviour
     public static MergeMultiTarget instance;
     public event System.Action OnTrackingFound;
     public event System.Action OnTrackingLost;
-    public bool isTracked { get; private set; }
 
     void Awake() { instance = this; }
 
     /// <summary>Host side: the cube is found.</summary>
     public void Found()
     {
-        isTracked = true;
         if (OnTrackingFound != null) OnTrackingFound();
     }
 
     /// <summary>Host side: the cube is lost.</summary>
     public void Lost()
     {
-        isTracked = false;
         if (OnTrackingLost != null) OnTrackingLost();
     }
 }

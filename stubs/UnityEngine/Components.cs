@@ -105,7 +105,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active;
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     /// <summary>RGBA pixels; PNG/JPEG decoded with StbImageSharp, JPEG encoded with StbImageWriteSharp.</summary>
@@ -180,7 +179,6 @@ namespace UnityEngine
         }
 
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
-        public Color GetColor(string propertyName) { return colors.TryGetValue(propertyName, out Color c) ? c : Color.black; }
     }
 
     public class Renderer : Component

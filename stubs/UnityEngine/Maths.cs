@@ -12,9 +12,9 @@ namespace UnityEngine
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
 		public static Vector3 zero => new Vector3(0, 0, 0); public static Vector3 one => new Vector3(1, 1, 1);
-		public static Vector3 forward => new Vector3(0, 0, 1); public static Vector3 back => new Vector3(0, 0, -1);
-		public static Vector3 up => new Vector3(0, 1, 0); public static Vector3 down => new Vector3(0, -1, 0);
-		public static Vector3 right => new Vector3(1, 0, 0); public static Vector3 left => new Vector3(-1, 0, 0);
+		public static Vector3 forward => new Vector3(0, 0, 1);
+		public static Vector3 up => new Vector3(0, 1, 0);
+		public static Vector3 right => new Vector3(1, 0, 0);
 
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public float magnitude => Mathf.Sqrt(sqrMagnitude);
@@ -34,7 +34,6 @@ namespace UnityEngine
 
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
@@ -110,16 +109,8 @@ namespace UnityEngine
 		public static Quaternion Normalize(Quaternion q)
 		{
 			float m = Mathf.Sqrt(Dot(q, q));
-			return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+			return m < 1e-12f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
 		}
-		public Quaternion normalized => Normalize(this);
-
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float d = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
-			return d > 1f - 1e-6f ? 0f : Mathf.Acos(d) * 2f * Mathf.Rad2Deg;
-		}
-
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
 			Vector3 n = Vector3.Normalize(axis);
@@ -127,24 +118,6 @@ namespace UnityEngine
 			float h = angle * Mathf.Deg2Rad * 0.5f, s = Mathf.Sin(h);
 			return new Quaternion(n.x * s, n.y * s, n.z * s, Mathf.Cos(h));
 		}
-
-		public static Quaternion Euler(float x, float y, float z) =>
-			AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				// R = Ry * Rx * Rz: read the angles back from its matrix
-				float m12 = 2f * (y * z - w * x), m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
-				float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
-				float ex = Mathf.Atan2(-m12, Mathf.Sqrt(m10 * m10 + m11 * m11)), ey, ez;
-				if (M.Abs(m12) < 0.9999f) { ey = Mathf.Atan2(m02, m22); ez = Mathf.Atan2(m10, m11); }
-				else { ey = Mathf.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z)); ez = 0f; }
-				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-			}
-		}
-		static float Wrap(float a) { a = a % 360f + 0f; return a < 0f ? a + 360f : a; }
 
 		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -188,7 +161,6 @@ namespace UnityEngine
 			float wa = (float)(M.Sin((1 - t) * th) / sn), wb = (float)(M.Sin(t * th) / sn);
 			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
 		}
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpRaw(a, Dot(a, b) < 0f ? Neg(b) : b, Mathf.Clamp01(t));
 		static Quaternion Neg(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, -q.w);
 		static Quaternion LerpRaw(Quaternion a, Quaternion b, float t) =>
 			Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
@@ -199,25 +171,17 @@ namespace UnityEngine
 		public const float PI = (float)M.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Epsilon = float.Epsilon;
 
 		public static float Abs(float f) => M.Abs(f);
 		public static int Abs(int v) => M.Abs(v);
-		public static float Min(float a, float b) => a < b ? a : b; public static int Min(int a, int b) => a < b ? a : b;
-		public static float Max(float a, float b) => a > b ? a : b; public static int Max(int a, int b) => a > b ? a : b;
+		public static int Max(int a, int b) => a > b ? a : b;
 		public static float Sqrt(float f) => (float)M.Sqrt(f);
 		public static float Sin(float f) => (float)M.Sin(f); public static float Cos(float f) => (float)M.Cos(f);
 		public static float Acos(float f) => (float)M.Acos(f);
-		public static float Atan2(float y, float x) => (float)M.Atan2(y, x);
 		public static float Clamp(float v, float min, float max) { if (v < min) v = min; else if (v > max) v = max; return v; }
 		public static int Clamp(int v, int min, int max) { if (v < min) v = min; else if (v > max) v = max; return v; }
 		public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
-		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static int RoundToInt(float f) => (int)M.Round(f);
-		public static int FloorToInt(float f) => (int)M.Floor(f);
-		public static bool Approximately(float a, float b) =>
-			Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-		public static float Sign(float f) => f >= 0f ? 1f : -1f;
 	}
 
 	[Serializable]
@@ -227,9 +191,9 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-		public static Color white => new Color(1, 1, 1); public static Color black => new Color(0, 0, 0);
+		public static Color white => new Color(1, 1, 1);
 		public static Color red => new Color(1, 0, 0); public static Color green => new Color(0, 1, 0); public static Color blue => new Color(0, 0, 1);
-		public static Color clear => new Color(0, 0, 0, 0); public static Color gray => new Color(0.5f, 0.5f, 0.5f);
+		public static Color gray => new Color(0.5f, 0.5f, 0.5f);
 
 		public static bool operator ==(Color p, Color q)
 		{
@@ -263,9 +227,7 @@ namespace UnityEngine
 	public struct Keyframe
 	{
 		public float time, value, inTangent, outTangent;
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{ this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+		public Keyframe(float time, float value) : this() { this.time = time; this.value = value; }
 	}
 
 	[Serializable]
@@ -298,14 +260,6 @@ namespace UnityEngine
 			float u = (time - k0.time) / dt, u2 = u * u, u3 = u2 * u;
 			return (2f * u3 - 3f * u2 + 1f) * k0.value + (u3 - 2f * u2 + u) * k0.outTangent * dt
 				+ (-2f * u3 + 3f * u2) * k1.value + (u3 - u2) * k1.inTangent * dt;
-		}
-
-		public void AddKey(float time, float value)
-		{
-			var list = new System.Collections.Generic.List<Keyframe>(keys ?? new Keyframe[0]);
-			int i = list.FindIndex(k => k.time >= time);
-			list.Insert(i < 0 ? list.Count : i, new Keyframe(time, value));
-			keys = list.ToArray();
 		}
 	}
 

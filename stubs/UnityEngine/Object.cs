@@ -47,11 +47,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return Instantiate(original, parent, false, Vector3.zero, Quaternion.identity);
@@ -193,12 +188,6 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>The first active GameObject with that name.</summary>
-        public static GameObject Find(string name)
-        {
-            return Engine.allObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
-
         internal void DestroyNow()
         {
             if (m_Destroyed) return;
@@ -312,7 +301,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 
         public void Invoke(string methodName, float time)
         {

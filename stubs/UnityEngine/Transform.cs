@@ -16,7 +16,7 @@ namespace UnityEngine
         [System.NonSerialized] Vector3 worldPosition, worldScale;
         [System.NonSerialized] Quaternion worldRotation;
 
-        public Transform parent { get { return parentInternal; } set { SetParent(value, true); } }
+        public Transform parent { get { return parentInternal; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
