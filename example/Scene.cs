@@ -177,10 +177,10 @@ public class Scene
         Rendered("Preview", highlight, "Preview");
         pets = Obj("Pets", worldCube);
         var spawns = new List<Transform>();
-        foreach (Vector2 at in new[] { new Vector2(-0.015f, -0.015f), new Vector2(0.015f, -0.015f), new Vector2(-0.015f, 0.015f), new Vector2(0.015f, 0.015f) })
+        foreach (Vector3 at in new[] { new Vector3(-0.015f, 0.05f, -0.015f), new Vector3(0.015f, 0.05f, -0.015f), new Vector3(-0.015f, 0.05f, 0.015f), new Vector3(0.015f, 0.05f, 0.015f) })
         {
             GameObject spawn = Obj("PetSpawn", pets);
-            spawn.transform.localPosition = new Vector3(at.x, 0.05f, at.y);
+            spawn.transform.localPosition = at;
             spawns.Add(spawn.transform);
         }
 

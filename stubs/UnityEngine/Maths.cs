@@ -67,14 +67,6 @@ namespace UnityEngine
 	}
 
 	[Serializable]
-	public struct Vector2
-	{
-		public float x, y;
-		public Vector2(float x, float y) { this.x = x; this.y = y; }
-		public static Vector2 zero => new Vector2(0, 0);
-	}
-
-	[Serializable]
 	public struct Quaternion
 	{
 		public float x, y, z, w;
