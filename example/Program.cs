@@ -125,7 +125,9 @@ public class Program
         BasicSpriteButton button = element.GetComponent<BasicSpriteButton>();
         Collider collider = element.GetComponent<Collider>();
         Renderer thumbnail = element.GetComponent<Renderer>();
+        Image image = element.GetComponent<Image>();
         if (text != null) line += ": " + text.text;
+        if (image != null && image.sprite != null) line += ": sprite " + image.sprite.name;
         if (collider != null) line = "[" + line + "]" + (!collider.enabled || (button != null && button.isDisabled) ? " (disabled)" : "");
         if (thumbnail != null && thumbnail.sharedMaterial != null && thumbnail.sharedMaterial.mainTexture != null)
             line += ": picture " + thumbnail.sharedMaterial.mainTexture.width + "x" + thumbnail.sharedMaterial.mainTexture.height;

@@ -307,6 +307,8 @@ public class Scene
         browseWorlds.prevWorldButton = Button("PrevShared", content, browseWorlds.ShowPreviousWorld);
         browseWorlds.downloadButton = Button("DownloadShared", content, browseWorlds.DownloadCurrentWorld);
         browseWorlds.loadButton = Button("LoadShared", content, browseWorlds.LoadCurrentWorld);
+        browseWorlds.downloadButton.gameObject.SetActive(false);
+        browseWorlds.loadButton.gameObject.SetActive(false);
         Button("CloseBrowse", content, browseWorlds.StopLoadingWorlds);
         browseWorlds.worldThumbnail = Thumbnail(content);
         browseWorlds.worldName = Label("WorldName", content, "");
@@ -325,6 +327,7 @@ public class Scene
         savingUtility.cameraFlashEffect = Add<Animator>("Flash", uiRoot);
         GameObject overrideBox = Label("OverrideBox", uiRoot, "A world with that name exists. Overwrite it?", false).gameObject;
         Button("ConfirmOverride", overrideBox, savingUtility.OverrideFilename, () => overrideBox.SetActive(false));
+        Button("CancelOverride", overrideBox, () => overrideBox.SetActive(false), savingUtility.SaveWorld);
         savingUtility.overrideConfirmationBox = overrideBox;
 
         DigTutorial tutorial = Add<DigTutorial>("Tutorial", uiRoot);

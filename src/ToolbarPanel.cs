@@ -40,6 +40,7 @@ public class ToolbarPanel : GazeUIPanel
 			button.Initialize(type.sprit, i);
 			blockButtons.Add(button);
 		}
+		CubeGenerator.ins.OnBlockTypeSwitch += ShowSelection;
 	}
 
 	public void UpdateHighlightPosition(int id, Transform buttonTransform, string label)
@@ -60,10 +61,17 @@ public class ToolbarPanel : GazeUIPanel
 	public void MakeBlockSelection(int id, Transform buttonTransform, string label)
 	{
 		CubeGenerator.ins.SetCubeType(id);
-		selectionHighlight.SetActive(true);
-		selectionHighlight.transform.position = buttonTransform.position;
-		selectionLabel.text = label;
 		DigDictator.instance.SetInputCommand(InputCommand.BUILD);
+	}
+
+	/// <summary>
+	/// The selection highlight follows the cube type, whoever sets it.
+	/// </summary>
+	private void ShowSelection(int id)
+	{
+		selectionHighlight.SetActive(true);
+		selectionHighlight.transform.position = blockButtons[id].transform.position;
+		selectionLabel.text = blockButtons[id].name;
 	}
 
 	public void EnableBlock(int id)

@@ -43,6 +43,10 @@ public class UiTests : GameTest
         Do("press BlocksTab");
         Assert.True(Shown("BlocksPage"));
         Assert.False(Shown("ItemsPage"));
+
+        // The selection follows the type, whoever sets it, as the tutorial's end sets 7.
+        CubeGenerator.ins.SetCubeType(7);
+        Assert.Equal("Block7", UI<Text>("SelectionLabel").text);
     }
 
     [Fact]

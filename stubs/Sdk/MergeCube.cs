@@ -56,7 +56,7 @@ namespace MergeCube
         {
             System.Action<KeyboardInputResponse> callback = pending;
             pending = null;
-            if (callback != null) callback(response);
+            if (callback != null) Engine.Guard(() => callback(response));
         }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the AR SDK's device layer (tracking, intro, gaze input): MonoBehaviours placed in the scene.
 // The host says when the cube is found or lost and where the gaze rests; nothing is tracked or shown.
+// What the host feeds in runs the game's code as the engine runs its messages: an exception is logged and the game goes on.
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -14,13 +15,13 @@ public class MergeMultiTarget : MonoBehaviour
     /// <summary>Host side: the cube is found.</summary>
     public void Found()
     {
-        if (OnTrackingFound != null) OnTrackingFound();
+        if (OnTrackingFound != null) Engine.Guard(OnTrackingFound);
     }
 
     /// <summary>Host side: the cube is lost.</summary>
     public void Lost()
     {
-        if (OnTrackingLost != null) OnTrackingLost();
+        if (OnTrackingLost != null) Engine.Guard(OnTrackingLost);
     }
 }
 
@@ -86,7 +87,7 @@ public class GazeCaster : MonoBehaviour
         if (gazed == responder) return true;
         AimAway();
         gazed = responder;
-        responder.OnGazeEnter();
+        Engine.Guard(responder.OnGazeEnter);
         return true;
     }
 
@@ -95,22 +96,22 @@ public class GazeCaster : MonoBehaviour
     {
         GazeResponder left = gazed;
         gazed = null;
-        if (left != null && (Object)(left as Component) != null) left.OnGazeExit();
+        if (left != null && (Object)(left as Component) != null) Engine.Guard(left.OnGazeExit);
     }
 
     public void Press()
     {
-        if (OnGaze_InputDown != null) OnGaze_InputDown();
+        if (OnGaze_InputDown != null) Engine.Guard(OnGaze_InputDown);
         triggered = gazed;
-        if (triggered != null) triggered.OnGazeTrigger();
+        if (triggered != null) Engine.Guard(triggered.OnGazeTrigger);
     }
 
     public void Release()
     {
-        if (OnGaze_InputUp != null) OnGaze_InputUp();
+        if (OnGaze_InputUp != null) Engine.Guard(OnGaze_InputUp);
         GazeResponder ended = triggered;
         triggered = null;
-        if (ended != null && (Object)(ended as Component) != null) ended.OnGazeTriggerEnd();
+        if (ended != null && (Object)(ended as Component) != null) Engine.Guard(ended.OnGazeTriggerEnd);
     }
 
     /// <summary>The ray leaves a responder that is hidden or whose collider is turned off.</summary>
