@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class LoadWorldPanel : GazeUIPanel
 {
 	/// <summary>
-	/// Starts at -1 so the first ShowNextWorld lands on index 0 when no autosave exists.
+	/// Starts at -1, the autosave page; LoadWorlds moves it to 0 when no autosave exists.
 	/// </summary>
 	private int currentWorldBrowserIndex = -1;
 
@@ -55,14 +55,15 @@ public class LoadWorldPanel : GazeUIPanel
 		DigDictator.instance.DisableGameControls();
 		DigDictator.instance.HideWorldCube();
 
-		// With an autosave the index stays at -1, so the autosave is the first page shown.
+		// With an autosave the index stays at -1, so the autosave is the first page shown; without
+		// one the first entry's first pass shows index 0.
 		if (CubeDatabase.ins.IsAutoSaveExist)
 		{
 			Debug.LogWarning("-------- Set Auto Save Page");
 		}
 		else
 		{
-			ShowNextWorld();
+			currentWorldBrowserIndex = 0;
 		}
 		
 		Debug.LogWarning("LoadWorldPanel Enable");
@@ -138,7 +139,7 @@ public class LoadWorldPanel : GazeUIPanel
 		{
 			nextWorldButton.DisableButton();
 		}
-		else if (currentWorldBrowserIndex > -1)
+		if (currentWorldBrowserIndex > -1)
 		{
 			prevWorldButton.EnableButton();
 			deleteButton.EnableButton();
@@ -149,6 +150,7 @@ public class LoadWorldPanel : GazeUIPanel
 	public void ShowPreviousWorld()
 	{
 		currentWorldBrowserIndex--;
+		nextWorldButton.EnableButton();
 
 		// The lower bound is -1 only when an autosave exists, otherwise 0.
 		if (CubeDatabase.ins.IsAutoSaveExist)

@@ -113,6 +113,7 @@ public class SaveTests : GameTest
         Assert.Equal(new[] { "a", "b" }, new[] { first, second }.OrderBy(n => n));
         Do("press PrevWorld");
         Assert.Equal(first, load.worldName.text);
+        Assert.False(Disabled("NextWorld"));
 
         Do("press LoadSelected", "wait 1");
         Assert.False(load.isActive);
@@ -131,6 +132,15 @@ public class SaveTests : GameTest
         Assert.Equal(new[] { first + ".data", first + ".thumb" }, UserFiles());
         Assert.Equal(first, load.worldName.text);
         Assert.Equal("1", load.totalIndexDisplay.text);
+        // The last page, reached from the autosave, still leads back to it.
+        Do("press PrevWorld", "press NextWorld");
+        Assert.False(Disabled("PrevWorld"));
+
+        // Without an autosave the first world comes first, and the autosave page can't be reached.
+        File.Delete(Path.Combine(data, "AutoSave.data"));
+        Do("press CloseLoad", "press WorldOptions", "press Load", "wait 0.5");
+        Assert.Equal(first + " 1", load.worldName.text + " " + load.currentIndexDisplay.text);
+        Assert.True(Disabled("PrevWorld"));
     }
 
     [Fact]
