@@ -41,7 +41,8 @@ public class DigPetController : MonoBehaviour {
 	}
 	/// <summary>
 	/// Snaps back to the last target pose so a pet disabled mid-hop resumes on a grid position,
-	/// then restarts the fall check and the AI loop.
+	/// then restarts the fall check and the AI loop, dropping an action still scheduled so only one
+	/// loop runs.
 	/// </summary>
 	void OnEnable()
 	{
@@ -49,6 +50,7 @@ public class DigPetController : MonoBehaviour {
 		transform.position = targetPosition;
 
 		StartCoroutine(CheckShouldFall());
+		CancelInvoke("AIAction");
 		NextAIAction();
 	}
 
@@ -296,7 +298,8 @@ public class DigPetController : MonoBehaviour {
 
 	/// <summary>
 	/// Snaps the pet on top of whatever is below within 10 units; with nothing below, the pet is
-	/// destroyed.
+	/// destroyed. A pet standing on its target stays where it lands; a forward hop, which is away
+	/// from its target, still ends where it was going.
 	/// </summary>
 	void Drop()
 	{
@@ -306,7 +309,10 @@ public class DigPetController : MonoBehaviour {
 		                    , out cubeHit
 		                    , 10 ))
 		{
+			bool onTarget = transform.position == targetPosition;
 			transform.position = cubeHit.transform.position + transform.up * CubeGenerator.ins.CubeSize;
+			if (onTarget)
+				targetPosition = transform.position;
 		}
 		else
 		{

@@ -196,4 +196,48 @@ public class WorldTests : GameTest
         Engine.Step();
         Assert.True(lost == null);
     }
+
+    [Fact]
+    public void PetsRunOneHopLoopAndStayWhereTheyDrop()
+    {
+        Start(Full());
+        Do("track");
+        var last = new System.Collections.Generic.Dictionary<DigPetController, (Vector3 at, Quaternion turn, bool still)>();
+        bool dug = false;
+        float lowest = 1f;
+        for (int frame = 0; frame < 900; frame++)
+        {
+            // Quick lose and track cycles hide and show the pets.
+            if (frame >= 500 && frame < 620 && frame % 10 == 0) game.Execute(frame % 20 == 0 ? "lose" : "track");
+            else Engine.Step();
+            foreach (DigPetController pet in Pets)
+            {
+                Vector3 at = pet.transform.position;
+                lowest = System.Math.Min(lowest, at.y);
+                if (last.TryGetValue(pet, out var was))
+                {
+                    // A pet standing still rises only by a hop up, over a quarter second, never at once.
+                    if (was.still) Assert.True(at.y - was.at.y < S / 4, "pet rose from " + was.at.y + " to " + at.y);
+                    if (at == was.at && pet.transform.rotation == was.turn)
+                    {
+                        Vector3 f = pet.transform.forward;
+                        Assert.True(System.Math.Max(Mathf.Abs(f.x), System.Math.Max(Mathf.Abs(f.y), Mathf.Abs(f.z))) > 0.9999f, "facing " + f);
+                        Assert.True(OnGrid(at.x) && OnGrid(at.z), "at " + at);
+                        if (!dug && frame > 450)
+                        {
+                            // The blocks under and around a resting pet are destroyed: it drops, or hops down.
+                            for (int x = -1; x <= 1; x++) for (int z = -1; z <= 1; z++) Block(Index(at.x) + x, 11, Index(at.z) + z)?.Die();
+                            dug = true;
+                        }
+                    }
+                }
+                last[pet] = (at, pet.transform.rotation, was.at == at);
+            }
+        }
+        Assert.True(dug);
+        Assert.True(lowest < C(11) + S / 2);
+    }
+
+    static int Index(float v) { return Mathf.RoundToInt((v - C(0)) / S); }
+    static bool OnGrid(float v) { return Mathf.Abs((v - C(0)) / S - Index(v)) < 0.01f; }
 }
