@@ -10,6 +10,7 @@ public class BrowseWorldPanel : GazeUIPanel
 	private int currentWorldBrowserIndex;
 
 	private bool firstPass = true;
+	private Texture2D shownThumbnail;
 	public Renderer worldThumbnail;
 	public Text worldName;
 	public BasicSpriteButton nextWorldButton;
@@ -113,10 +114,14 @@ public class BrowseWorldPanel : GazeUIPanel
 	private void HandleThumbDownloadComplete()
 	{
         Debug.Log("Should have thumbnail");
-		loadingText.SetActive(false);
         // Reads the index at callback time, so if the user moved on before the download finished,
-        // the thumbnail shown is the one for the new index.
-        worldThumbnail.material.mainTexture = CubeDatabase.ins.DecompressThumb(WorldShareCore.instance.onlineWorldList[currentWorldBrowserIndex].thumbZipped);
+        // the thumbnail shown is the one for the new index, once that one has arrived too.
+        if (WorldShareCore.instance.onlineWorldList[currentWorldBrowserIndex].thumbZipped == null)
+            return;
+		loadingText.SetActive(false);
+        // The texture made for the thumbnail before is destroyed.
+        Destroy(shownThumbnail);
+        worldThumbnail.material.mainTexture = shownThumbnail = CubeDatabase.ins.DecompressThumb(WorldShareCore.instance.onlineWorldList[currentWorldBrowserIndex].thumbZipped);
 	}
 
 	public void ShowNextWorld()
@@ -161,5 +166,8 @@ public class BrowseWorldPanel : GazeUIPanel
     private void HandleServerError(string message)
     {
         Debug.LogError("SERVER ERROR CODE: " + message);
+        // A failed fetch or download ends the browser's wait, so it can be used or closed again.
+        if (isActive)
+            DigUIManager.instance.TurnOffLoadingScreen();
     }
 }

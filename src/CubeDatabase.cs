@@ -68,6 +68,7 @@ public class CubeDatabase : MonoBehaviour {
 	public bool isDoingSaveLoad = false;
 
 	private bool isAutoSaving = false;
+	private bool isSaveFailed = false;
 	private bool isShareWorldAction = false;
 
 	#region UNITY_FUNCTION
@@ -238,8 +239,8 @@ public class CubeDatabase : MonoBehaviour {
 
 
 	/// <summary>
-	/// isSavingDone is set even after a failure, so waiting coroutines always resume; errors are
-	/// only logged.
+	/// isSavingDone is set even after a failure, so waiting coroutines always resume; a failure is
+	/// logged and marks isSaveFailed.
 	/// </summary>
 	void SaveFileThread(string pathTp, byte[] dataTp, out bool isSavingDone)
 	{
@@ -250,6 +251,7 @@ public class CubeDatabase : MonoBehaviour {
 		catch (System.Exception ex)
 		{
 			Debug.LogError("Saving Error. " + ex);
+			isSaveFailed = true;
 		}
 
 		isSavingDone = true;
@@ -273,10 +275,14 @@ public class CubeDatabase : MonoBehaviour {
 	{
 		bool isImageDone = false;
 		bool isCubeDone = false;
+		// Serialized here, on the main thread, so blocks changed while the worker writes can't
+		// disturb it.
+		byte[] cubeData = System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(miniCubes));
+		isSaveFailed = false;
 		
 		Thread SaveThread = new Thread(() =>
 		                               {
-											SaveFileThread("/user/" + nameTp + ".data", System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(miniCubes))
+											SaveFileThread("/user/" + nameTp + ".data", cubeData
 		                                                	, out isCubeDone);
 		                               });
 		
@@ -291,6 +297,8 @@ public class CubeDatabase : MonoBehaviour {
 		SaveThread.Start();
 
 		yield return new WaitUntil(()=>(isImageDone && isCubeDone));
+		if (isSaveFailed)
+			yield break;
 		
 		Debug.LogWarning("Save Done");
 
@@ -360,7 +368,9 @@ public class CubeDatabase : MonoBehaviour {
 
 
 		Debug.LogWarning("miniCubes = Json");
-		miniCubes = JsonUtility.FromJson<MiniCubes>(System.Text.Encoding.UTF8.GetString(loadedData));
+		// A world that could not be read keeps the list KillAllCubes emptied.
+		if (loadedData.Length > 0)
+			miniCubes = JsonUtility.FromJson<MiniCubes>(System.Text.Encoding.UTF8.GetString(loadedData));
 		
 		CubeGenerator.ins.GenerateLoadedCube();
 		SaveLoadStateChange(false);
@@ -368,21 +378,21 @@ public class CubeDatabase : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// If reading fails, an empty buffer is still passed to decompressBuffer and the done flag is
-	/// still set.
+	/// If reading or decompressing fails, the data is an empty buffer and the done flag is still
+	/// set.
 	/// </summary>
 	void ReadFileThread(string pathTp, out byte[] loadedDataTp, out bool isLoadingDoneTp)
 	{
 		Debug.Log("Start Thread Loading");
 		byte[] readData = new byte[0];
 		try{
-			readData = System.IO.File.ReadAllBytes(persistentDataPath + pathTp);
+			readData = lzip.decompressBuffer(System.IO.File.ReadAllBytes(persistentDataPath + pathTp));
 		}
 		catch (System.Exception ex)
 		{
 			Debug.LogError("Loading Error. " + ex);
 		}
-		loadedDataTp = lzip.decompressBuffer(readData);
+		loadedDataTp = readData;
 		isLoadingDoneTp = true;
 		Debug.Log("Loading Thread Done");
 	}

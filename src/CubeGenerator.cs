@@ -259,10 +259,11 @@ public class CubeGenerator : MonoBehaviour
             Quaternion rotCandid = Quaternion.identity;
             if (CubeDatabase.ins.miniCubeTypes[currSelectCubeType].objType == ObjTypeEnum.special)
             {
-                rotCandid = SpawnRotationMatch(hitCube, normal);
+                rotCandid = Quaternion.Inverse(userWorldRoot.rotation) * SpawnRotationMatch(hitCube, normal);
             }
-            // The new block sits one block width off the hit block along the face normal.
-            SpawnCube(hitCube.position + cubeSize * normal, currSelectCubeType, CubeSpawnEnum.user, rotCandid);
+            // The new block sits one block width off the hit block along the face normal, in the
+            // world root's space.
+            SpawnCube(hitCube.localPosition + cubeSize * userWorldRoot.InverseTransformDirection(normal), currSelectCubeType, CubeSpawnEnum.user, rotCandid);
             CubeDatabase.ins.MiniCubeChange();
         }
     }
@@ -323,11 +324,11 @@ public class CubeGenerator : MonoBehaviour
             highlightCube.gameObject.SetActive(true);
             if (showNext)
             {
-                highlightCube.localPosition = hitCube.position + cubeSize * normal;
+                highlightCube.position = userWorldRoot.TransformPoint(hitCube.localPosition + cubeSize * userWorldRoot.InverseTransformDirection(normal));
             }
             else
             {
-                highlightCube.localPosition = hitCube.position;
+                highlightCube.position = hitCube.position;
             }
             highlightCube.localRotation = Quaternion.identity;
             highlightCube.localScale = Vector3.one * cubeSize;

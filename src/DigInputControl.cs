@@ -65,7 +65,7 @@ public class DigInputControl : MonoBehaviour {
                 }
             } else {
                 if(OnDestroyCube != null) {
-                    OnDestroyCube.Invoke(lastHit.transform.GetComponent<MiniCube>().info.cubeType);
+                    OnDestroyCube.Invoke(lastHit.transform.GetComponent<MiniCube>() != null ? lastHit.transform.GetComponent<MiniCube>().info.cubeType : lastHit.transform.GetComponent<SpecialObj>().info.cubeType);
                 }
                 if (lastHit.transform.GetComponent<MiniCube>() != null) {
                     lastHit.transform.GetComponent<MiniCube>().Die();
@@ -140,16 +140,16 @@ public class DigInputControl : MonoBehaviour {
                     if (lastHit.tag != "SpecialObject")
                     {
                         Build();
-                    }
-                    if (OnBuildCube != null)
-                    {
-                        OnBuildCube.Invoke(CubeGenerator.ins.GetCurrentCubeType());
+                        if (OnBuildCube != null)
+                        {
+                            OnBuildCube.Invoke(CubeGenerator.ins.GetCurrentCubeType());
+                        }
                     }
                 } else if (lastHit != null) {
                     speedMultiplier -= 0.1f;
                     speedMultiplier = Mathf.Clamp(speedMultiplier, 0.4f, 1f);
                     if (OnDestroyCube != null) {
-                        OnDestroyCube.Invoke(lastHit.transform.GetComponent<MiniCube>().info.cubeType);
+                        OnDestroyCube.Invoke(lastHit.transform.GetComponent<MiniCube>() != null ? lastHit.transform.GetComponent<MiniCube>().info.cubeType : lastHit.transform.GetComponent<SpecialObj>().info.cubeType);
                     }
                     if (lastHit.transform.GetComponent<MiniCube>() != null)
                     {

@@ -33,7 +33,10 @@ public class DigTrackableEventHandler : MonoBehaviour {
         {
             for (int i = 0; i < objectsToHide.Length; i++)
             {
-                objectsToHide[i].SetActive(true);
+                if (objectsToHide[i] != null)
+                {
+                    objectsToHide[i].SetActive(true);
+                }
             }
         }
         if (trackingFoundSound != null)
@@ -51,7 +54,7 @@ public class DigTrackableEventHandler : MonoBehaviour {
         {
             for (int i = 0; i < objectsToHide.Length; i++)
             {
-                // Null entries are skipped here, but the found handler does not skip them.
+                // Null entries are skipped, as the found handler skips them.
                 if (objectsToHide[i] != null)
                 {
                     objectsToHide[i].SetActive(false);

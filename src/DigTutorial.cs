@@ -94,11 +94,12 @@ public class DigTutorial : MonoBehaviour
     void Start() {
         MergeCubeSDK.instance.OnViewModeSwap += HandleViewSwap;
 
-        // AR mode passes true, which selects primaryText. Every other mode selects secondaryText.
+        // AR mode is not VR, so it passes false, which selects secondaryText. Every other mode
+        // selects primaryText.
         if(MergeCubeSDK.instance.viewMode == MergeCubeSDK.ViewMode.AR) {
-            HandleViewSwap(true);
-        } else {
             HandleViewSwap(false);
+        } else {
+            HandleViewSwap(true);
         }
     }
 
@@ -400,8 +401,7 @@ public class DigTutorial : MonoBehaviour
     }
 
     /// <summary>
-    /// Fires on any OnBuildCube event. During a held build the input controller raises that event
-    /// even when the ray is on a special object and no cube is built.
+    /// Fires on any OnBuildCube event, which the input controller raises only when it builds.
     /// </summary>
     private void HandlePlaceSpecObj(int blockID) {
         placeSpecObjInstruction.gameObject.SetActive(false);

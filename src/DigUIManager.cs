@@ -170,7 +170,7 @@ public class DigUIManager : MonoBehaviour
         Debug.Log("Enabling!");
         for (int i = 0; i < buttonList.Count; i++) {
             Debug.Log("Enabling! + buttonlist: " + i);
-            DisableButton(buttonList[i].button);
+            EnableButton(buttonList[i].button);
         }
     }
 

@@ -35,14 +35,14 @@ public class GazeUIPanel : MonoBehaviour
 
     public virtual void ResetButtonState(BasicSpriteButton button)
     {
-        // Buttons flagged as default-disabled are enabled here, and all others disabled.
+        // Buttons flagged as default-disabled are disabled here, and all others enabled.
         if (button.isDefaultDisabled)
         {
-            EnableBlock(button);
+            DisableBlock(button);
         }
         else
         {
-            DisableBlock(button);
+            EnableBlock(button);
         }
     }
 

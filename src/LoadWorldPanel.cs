@@ -22,6 +22,7 @@ public class LoadWorldPanel : GazeUIPanel
 	private bool reachedEndOfWorlds;
 
 	private bool firstPass = true;
+	private Texture2D shownThumbnail;
 	public Renderer worldThumbnail;
 	public Text worldName;
 	public BasicSpriteButton nextWorldButton;
@@ -195,8 +196,10 @@ public class LoadWorldPanel : GazeUIPanel
 		// Non-negative indexes read a saved world; -1 shows the autosave visuals.
 		if (index > -1)
 		{
-			// LoadImage resizes the texture to the image, so the 0x0 size is replaced.
-			Texture2D texture2D = new Texture2D(0, 0);
+			// LoadImage resizes the texture to the image, so the 0x0 size is replaced. The texture
+			// made for the page before is destroyed.
+			Destroy(shownThumbnail);
+			Texture2D texture2D = shownThumbnail = new Texture2D(0, 0);
 
 			Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + texture2D);
 			texture2D.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);

@@ -32,8 +32,8 @@ public class MiniCube : MonoBehaviour
         isTransparent = CubeDatabase.ins.miniCubeTypes[cubeTypeIndexTp].isTransparent;
         transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = CubeDatabase.ins.miniCubeTypes[cubeTypeIndexTp].mat;
         info.cubeType = cubeTypeIndexTp;
-        info.cubePos = transform.position;
-        info.cubeRotation = transform.rotation;
+        info.cubePos = transform.localPosition;
+        info.cubeRotation = transform.localRotation;
 
         // Loaded blocks are already in the database, so adding them again would duplicate them.
         if (spawnType != CubeSpawnEnum.loading)

@@ -14,6 +14,7 @@ public class ShareWorldPanel : GazeUIPanel
 	private bool reachedEndOfWorlds;
 
 	private bool firstPass = true;
+	private Texture2D shownThumbnail;
 	public Renderer worldThumbnail;
 	public Text worldName;
 	public BasicSpriteButton nextWorldButton;
@@ -128,8 +129,9 @@ public class ShareWorldPanel : GazeUIPanel
 	private void SetWorldData(int index)
 	{
 		// Unlike LoadWorldPanel, there is no guard for a negative index; the caller must pass a
-		// valid one.
-		Texture2D texture2D = new Texture2D(0, 0);
+		// valid one. The texture made for the world before is destroyed.
+		Destroy(shownThumbnail);
+		Texture2D texture2D = shownThumbnail = new Texture2D(0, 0);
         Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + texture2D);
 		texture2D.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);
 		worldThumbnail.material.mainTexture = texture2D;

@@ -29,8 +29,8 @@ public class SpecialObj : MonoBehaviour
         isTransparent = CubeDatabase.ins.miniCubeTypes[cubeTypeIndexTp].isTransparent;
         isJumpable = CubeDatabase.ins.miniCubeTypes[cubeTypeIndexTp].isJumpable;
         info.cubeType = cubeTypeIndexTp;
-        info.cubePos = transform.position;
-        info.cubeRotation = transform.rotation;
+        info.cubePos = transform.localPosition;
+        info.cubeRotation = transform.localRotation;
 
         // Loaded objects are already stored in the database.
         if (spawnType != CubeSpawnEnum.loading)

@@ -29,6 +29,7 @@ public class UserAccountCore : MonoBehaviour
         Firebase.DependencyStatus.UnavailableOther;
     private string hashEnding = string.Empty;
     private int howManyEveryTime = 10;
+    private Query pageQuery = null;
 
     private void ServerErrorEvent(string errorMessage)
     {
@@ -49,6 +50,7 @@ public class UserAccountCore : MonoBehaviour
         if (ConnectToFirebase())
         {
             Debug.LogWarning("Connected");
+            isServerInited = true;
         }
         else
         {
@@ -61,8 +63,8 @@ public class UserAccountCore : MonoBehaviour
         dependencyStatus = FirebaseApp.CheckDependencies();
         if (dependencyStatus != DependencyStatus.Available)
         {
-            // The dependency fix runs asynchronously, so its result never reaches the return value
-            // below.
+            // The fix runs asynchronously, its result handled on the main thread; until it has
+            // made them available, the browser is not connected and a later start tries again.
             FirebaseApp.FixDependenciesAsync().ContinueWith(task =>
             {
                 dependencyStatus = FirebaseApp.CheckDependencies();
@@ -77,9 +79,9 @@ public class UserAccountCore : MonoBehaviour
                         "Could not resolve all Firebase dependencies: " + dependencyStatus);
                     return false;
                 }
-            });
+            }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
+            return false;
         }
-        // Returns true even while the dependency fix is still pending.
         return true;
     }
 
@@ -97,7 +99,7 @@ public class UserAccountCore : MonoBehaviour
     string UploadWorld(string worldName)
     {
         Debug.LogWarning("Start Upload New World");
-        DatabaseReference reference = FirebaseDatabase.DefaultInstance.GetReference("DebugTest");
+        DatabaseReference reference = FirebaseDatabase.DefaultInstance.GetReference("SharedWorld");
         // Push() creates a key that sorts by creation time, so later uploads have larger keys.
         string hashKey = reference.Push().Key; // Unique hash key for this world.
 
@@ -203,23 +205,25 @@ public class UserAccountCore : MonoBehaviour
         Debug.LogWarning("StartGetNext10");
         if (hashEnding == string.Empty)
         {
-            FirebaseDatabase.DefaultInstance
+            (pageQuery = FirebaseDatabase.DefaultInstance
         .GetReference("SharedWorld")
-        .OrderByKey().LimitToLast(howManyEveryTime)
+        .OrderByKey().LimitToLast(howManyEveryTime))
         .ValueChanged += GetNextXWorldResult;
         }
 
         else
         {
-            FirebaseDatabase.DefaultInstance
+            (pageQuery = FirebaseDatabase.DefaultInstance
         .GetReference("SharedWorld")
-        .OrderByKey().EndAt(hashEnding).LimitToLast(howManyEveryTime)
+        .OrderByKey().EndAt(hashEnding).LimitToLast(howManyEveryTime))
         .ValueChanged += GetNextXWorldResult;
         }
     }
 
     void GetNextXWorldResult(object sender, ValueChangedEventArgs args)
     {
+        // One result a page: later changes to the data must not add the page again.
+        pageQuery.ValueChanged -= GetNextXWorldResult;
         if (args.DatabaseError != null)
         {
             ServerErrorEvent(args.DatabaseError.Message);
@@ -240,6 +244,9 @@ public class UserAccountCore : MonoBehaviour
             onlineWorldList.Insert(now, s);
         }
 
+        // The next page ends just below this page's first, oldest key (EndAt is inclusive).
+        if (onlineWorldList.Count > now)
+            hashEnding = WorldShareCore.PrevString(onlineWorldList[onlineWorldList.Count - 1].worldID);
         Debug.LogWarning("New Hash End " + hashEnding);
 
         // A page with fewer than howManyEveryTime children means nothing older remains.

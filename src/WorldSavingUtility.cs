@@ -70,7 +70,8 @@ public class WorldSavingUtility : MonoBehaviour {
 			DigDictator.instance.EnableGameControls();			
 			break;
 		case ResultCode.ERROR:
-			break;
+			// A keyboard error ends the save as a cancel does.
+			goto case ResultCode.USER_CANCEL;
 		}
 	}
 

@@ -33,6 +33,7 @@ public class WorldShareCore : MonoBehaviour
         Firebase.DependencyStatus.UnavailableOther;
     private string hashEnding = string.Empty;
     private int howManyEveryTime = 10;
+    private Query pageQuery = null;
 
     private void Awake()
     {
@@ -77,6 +78,8 @@ public class WorldShareCore : MonoBehaviour
         dependencyStatus = FirebaseApp.CheckDependencies();
         if (dependencyStatus != DependencyStatus.Available)
         {
+            // The fix runs asynchronously, its result handled on the main thread; until it has
+            // made them available, the browser is not connected and a later start tries again.
             FirebaseApp.FixDependenciesAsync().ContinueWith(task =>
             {
                 dependencyStatus = FirebaseApp.CheckDependencies();
@@ -90,7 +93,8 @@ public class WorldShareCore : MonoBehaviour
                         "Could not resolve all Firebase dependencies: " + dependencyStatus);
                     return false;
                 }
-            });
+            }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
+            return false;
         }
         return true;
     }
@@ -236,18 +240,18 @@ public class WorldShareCore : MonoBehaviour
         if (hashEnding == string.Empty)
         {
             Debug.Log("Alpha");
-            FirebaseDatabase.DefaultInstance
+            (pageQuery = FirebaseDatabase.DefaultInstance
         .GetReference("Dig/SharedWorld/")
-        .OrderByKey().LimitToLast(howManyEveryTime)
+        .OrderByKey().LimitToLast(howManyEveryTime))
         .ValueChanged += GetNextXWorldResult;
         }
 
         else
         {
             Debug.Log("Beta");
-            FirebaseDatabase.DefaultInstance
+            (pageQuery = FirebaseDatabase.DefaultInstance
         .GetReference("Dig/SharedWorld/")
-        .OrderByKey().EndAt(hashEnding).LimitToLast(howManyEveryTime)
+        .OrderByKey().EndAt(hashEnding).LimitToLast(howManyEveryTime))
         .ValueChanged += GetNextXWorldResult;
         }
     }
@@ -255,6 +259,8 @@ public class WorldShareCore : MonoBehaviour
     void GetNextXWorldResult(object sender, ValueChangedEventArgs args)
     {
         isLoading = false;
+        // One result a page: later changes to the data must not add the page again.
+        pageQuery.ValueChanged -= GetNextXWorldResult;
 
         Debug.Log("Gamma");
 
@@ -377,7 +383,8 @@ public class WorldShareCore : MonoBehaviour
         }
 
         // Write thumb encripted to local.
-        File.WriteAllBytes(CubeDatabase.ins.userDataPath + "/" + fileName + ".thumb", onlineWorldList[index].thumbZipped);
+        // A thumbnail that never arrived is written empty, so the world is still listed.
+        File.WriteAllBytes(CubeDatabase.ins.userDataPath + "/" + fileName + ".thumb", onlineWorldList[index].thumbZipped ?? new byte[0]);
 
         StartCoroutine(DownloadFileFromFirebaseStorage(string.Format(MyStorageBucket + "{0}.data", onlineWorldList[index].worldID), fileName + ".data"
             , downloadDone, index));
@@ -387,7 +394,8 @@ public class WorldShareCore : MonoBehaviour
     {
         StorageReference reference =
           FirebaseStorage.DefaultInstance.GetReferenceFromUrl(urlPath);
-        var task = reference.GetBytesAsync(1024 * 1024);
+        // A world file may be of any size, as uploads are.
+        var task = reference.GetBytesAsync(long.MaxValue);
         yield return new WaitUntil(() => task.IsCompleted);
         if (task.IsFaulted)
         {
@@ -410,7 +418,7 @@ public class WorldShareCore : MonoBehaviour
     /// Steps the last character back one place in the push-key alphabet, skipping gaps: '-' to '+',
     /// '0' to '-', 'A' to '=', '_' to 'Z', 'a' to '_'; for example "Kx5b" becomes "Kx5a".
     /// </summary>
-    string PrevString(string hashStr)
+    public static string PrevString(string hashStr)
     {
         char final = hashStr[hashStr.Length - 1];
         int DecInd = (int)final;

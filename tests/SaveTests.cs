@@ -75,6 +75,15 @@ public class SaveTests : GameTest
         Assert.False(Disabled("Save"));
         Assert.Equal(2, UserFiles().Length);
 
+        // A keyboard error (the start has no command for one) ends the save as a cancel does.
+        Do("press Save");
+        typeof(MergeCube.KeyboardManager).GetMethod("Close", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(game.scene.keyboard, new object[] { new MergeCube.KeyboardInputResponse { responseCode = MergeCube.ResultCode.ERROR } });
+        Do("wait 0.1");
+        Assert.True(Shown("SideMenu"));
+        Assert.True(game.scene.dictator.worldCube.activeSelf);
+        Assert.False(Disabled("Save"));
+
         // Empty names are numbered; the snapshot taps build nothing.
         Do(Save(""));
         Do(Save(""));
@@ -141,6 +150,14 @@ public class SaveTests : GameTest
         Do("press CloseLoad", "press WorldOptions", "press Load", "wait 0.5");
         Assert.Equal(first + " 1", load.worldName.text + " " + load.currentIndexDisplay.text);
         Assert.True(Disabled("PrevWorld"));
+
+        // A world whose data file is gone loads as an empty world and leaves loading.
+        File.Delete(User(first + ".data"));
+        Do("press LoadSelected", "wait 1");
+        Assert.True(game.scene.dictator.worldCube.activeSelf);
+        Assert.Empty(Blocks);
+        Assert.Empty(CubeDatabase.ins.miniCubes.miniCubeInfos);
+        Assert.False(CubeDatabase.ins.isDoingSaveLoad);
     }
 
     [Fact]

@@ -83,6 +83,13 @@ public class ShareTests : GameTest
         Assert.Single(Blocks);
         Assert.Equal(4, Blocks[0].info.cubeType);
         Assert.Single(Items);
+
+        // A world file over a megabyte downloads too (the download doesn't read it).
+        byte[] big = new byte[1100 * 1024];
+        new System.Random(1).NextBytes(big);
+        File.WriteAllBytes(Storage("-K13.data"), big);
+        Do("press WorldOptions", "press Browse", "wait 0.5", "press DownloadShared", "wait 0.5");
+        Assert.Equal(big, File.ReadAllBytes(User("w13#-K13.data")));
     }
 
     [Fact]
@@ -91,10 +98,19 @@ public class ShareTests : GameTest
         Start(OneBlock);
         Shared(("-K00", "w0", true, null), ("-K01", "w1", false, null));
         Do("key 2");
-        JProperty entry = Assert.Single(((JObject)Database()["DebugTest"]).Properties());
+        // The entry goes where the account's browser reads.
+        JProperty entry = Assert.Single(((JObject)Database()["SharedWorld"]).Properties());
         Assert.Equal("TempTempTest", (string)entry.Value["Title"]);
         Assert.False((bool)entry.Value["Approved"]);
         Assert.Equal("1231", (string)entry.Value["UID"]);
+
+        // The account's browser pages back from the newest: the second page holds the older ones.
+        for (int i = 0; i < 11; i++) Do("key 2");
+        UserAccountCore account = game.scene.root.GetComponentInChildren<UserAccountCore>();
+        account.StartViewSharedWorld(() => { });
+        account.DisplayWorld(5, () => { });
+        Assert.Equal(12, account.onlineWorldList.Select(w => w.worldID).Distinct().Count());
+        Assert.Equal(((JObject)Database()["SharedWorld"]).Properties().Select(p => p.Name).OrderByDescending(k => k, System.StringComparer.Ordinal), account.onlineWorldList.Select(w => w.worldID));
 
         // Key 4 lists the last ten, approved or not, newest first.
         Do("key 4");
@@ -165,9 +181,10 @@ public class ShareTests : GameTest
         Do("press NextShared", "wait 0.5");
         Assert.Equal("half", game.scene.ui.browseWorldPanel.worldName.text);
         Assert.Single(errors);
-        // Its world file is missing.
+        // Its world file is missing: the error ends the wait.
         Do("press DownloadShared", "wait 0.5");
         Assert.Equal(2, errors.Count);
         Assert.False(File.Exists(User("half#-K00.data")));
+        Assert.False(game.scene.ui.loadingScreen.activeSelf);
     }
 }

@@ -207,11 +207,24 @@ public class UiTests : GameTest
         Assert.True(Disabled("Toolbox") && Disabled("ConfirmNew") && Disabled("VolumeUp"));
         ui.EnableAllButtons();
         Assert.False(Disabled("Toolbox") || Disabled("ConfirmNew") || Disabled("VolumeUp"));
+        ui.DisableAllButtons();
+        ui.ResetButtons();
+        Assert.False(Disabled("Toolbox") || Disabled("ConfirmNew") || Disabled("VolumeUp"));
 
         var unregistered = NewButton<GazeSpriteButton>();
+        var offByDefault = NewButton<GazeSpriteButton>();
+        offByDefault.isDisabled = true;
         Engine.Step();
         ui.DisableButton(unregistered);
         Assert.False(unregistered.isDisabled);
+
+        // A panel's reset puts each button back to its authored state.
+        unregistered.DisableButton();
+        offByDefault.EnableButton();
+        strayPanel.ResetButtonState(unregistered);
+        strayPanel.ResetButtonState(offByDefault);
+        Assert.False(unregistered.isDisabled);
+        Assert.True(offByDefault.isDisabled);
     }
 
     GameObject New(string name, bool active = true)

@@ -1,6 +1,7 @@
 // The world: a new game, the tutorial, tracking, building, destroying, items and pets.
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class WorldTests : GameTest
@@ -23,7 +24,12 @@ public class WorldTests : GameTest
     {
         Start();
         string[] side = { "Toolbox", "WorldOptions", "Settings", "InputSwitch" };
+        // In AR the labels take their secondary text, not the VR one.
+        Text label = new GameObject("Label").AddComponent<Text>();
+        UI<DigTutorial>("Tutorial").textReplacements.Add(new DigTutorial.TextReplacer { subject = label, primaryText = "VR", secondaryText = "AR" });
+        game.scene.sdk.viewMode = MergeCube.MergeCubeSDK.ViewMode.AR;
         Do("wait 5");
+        Assert.Equal("AR", label.text);
         Assert.All(side, b => Assert.True(Disabled(b), b));
         Assert.True(Shown("WelcomeInstruction"));
         Assert.Contains("can't be pressed", Do("press WorldOptions"));
@@ -71,6 +77,8 @@ public class WorldTests : GameTest
         Start(Full());
         Do(Aim);
         int layers = (1 << 18) | (1 << 20);
+        // An empty slot in the list is passed over both ways.
+        game.scene.root.GetComponentInChildren<DigTrackableEventHandler>().objectsToHide = new[] { null, game.scene.pets };
         Do("lose");
         Assert.Equal(~layers, Camera.main.cullingMask);
         Assert.False(game.scene.pets.activeSelf);
@@ -112,6 +120,23 @@ public class WorldTests : GameTest
         Do("tap", "hold 1");
         Assert.Equal(count, Blocks.Length);
         Assert.Single(Items);
+
+        // Destroying items, by a tap or a hold, with a destroy listener: it hears the item's type.
+        var destroyed = new System.Collections.Generic.List<int>();
+        game.scene.dictator.digInputController.OnDestroyCube += destroyed.Add;
+        Do("press InputSwitch", "tap");
+        Assert.Empty(Items);
+        CubeGenerator.ins.SetCubeType(14);
+        Do("press InputSwitch", "tap", "press InputSwitch", "hold 0.6");
+        Assert.Empty(Items);
+        Assert.Equal(new[] { 14, 14 }, destroyed);
+
+        // The world root turned a quarter about y: the block goes beside the face hit, in the root's space.
+        CubeGenerator.ins.SetCubeType(3);
+        game.scene.userWorld.transform.localRotation = Quaternion.AngleAxis(90, Vector3.up);
+        Do("press InputSwitch", "tap");
+        MiniCube turned = Assert.Single(Blocks, b => (b.transform.localPosition - new Vector3(C(11) + S, C(6), C(6))).magnitude < S / 4);
+        Assert.True(turned.info.cubePos == turned.transform.localPosition);
     }
 
     [Fact]
