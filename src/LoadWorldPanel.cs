@@ -199,11 +199,11 @@ public class LoadWorldPanel : GazeUIPanel
 			// LoadImage resizes the texture to the image, so the 0x0 size is replaced. The texture
 			// made for the page before is destroyed.
 			Destroy(shownThumbnail);
-			Texture2D texture2D = shownThumbnail = new Texture2D(0, 0);
+			Texture2D currentWorldThumbnail = shownThumbnail = new Texture2D(0, 0);
 
-			Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + texture2D);
-			texture2D.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);
-			worldThumbnail.material.mainTexture = texture2D;
+			Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + currentWorldThumbnail);
+			currentWorldThumbnail.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);
+			worldThumbnail.material.mainTexture = currentWorldThumbnail;
 			if (WorldLoadUtility.instance.worlds[index].isDownloadWorld)
 			{
 				originIcon.sprite = downloadedWorld;

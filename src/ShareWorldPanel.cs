@@ -131,10 +131,10 @@ public class ShareWorldPanel : GazeUIPanel
 		// Unlike LoadWorldPanel, there is no guard for a negative index; the caller must pass a
 		// valid one. The texture made for the world before is destroyed.
 		Destroy(shownThumbnail);
-		Texture2D texture2D = shownThumbnail = new Texture2D(0, 0);
-        Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + texture2D);
-		texture2D.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);
-		worldThumbnail.material.mainTexture = texture2D;
+		Texture2D currentWorldThumbnail = shownThumbnail = new Texture2D(0, 0);
+        Debug.LogWarning("WorldLoadUt " + WorldLoadUtility.instance.worlds.Count + "  currentWorldThumbnail " + currentWorldThumbnail);
+		currentWorldThumbnail.LoadImage(WorldLoadUtility.instance.worlds[index].thumbnail);
+		worldThumbnail.material.mainTexture = currentWorldThumbnail;
 		worldName.text = WorldLoadUtility.instance.worlds[index].name;
 	}
 
