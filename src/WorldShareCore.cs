@@ -274,7 +274,7 @@ public class WorldShareCore : MonoBehaviour
         int now = onlineWorldList.Count;
         int tempCount = 0;
         int tempCountAll = 0;
-        string tempLastUID = string.Empty;
+        string oldestKey = string.Empty;
 
         foreach (DataSnapshot childSnapshot in args.Snapshot.Children)
         {
@@ -298,15 +298,15 @@ public class WorldShareCore : MonoBehaviour
             // page.
             if (tempCountAll == 1)
             {
-                tempLastUID = childSnapshot.Key;
+                oldestKey = childSnapshot.Key;
             }
         }
 
-        if (tempLastUID != string.Empty)
+        if (oldestKey != string.Empty)
         {
             // EndAt is inclusive, so the cursor is set to the key just below the oldest one
             // already fetched.
-            hashEnding = PrevString(tempLastUID);
+            hashEnding = PrevString(oldestKey);
         }
 
         Debug.LogWarning("New Hash End " + hashEnding);
@@ -421,7 +421,7 @@ public class WorldShareCore : MonoBehaviour
     public static string PrevString(string hashStr)
     {
         char final = hashStr[hashStr.Length - 1];
-        int DecInd = (int)final;
+        int DecInd = final;
         if (DecInd == 45) // '-'
             DecInd = 43;//'+'
         else if (DecInd == 48) // '0'
@@ -482,7 +482,7 @@ public class WorldShareCore : MonoBehaviour
         Debug.LogWarning("StartGetNext10 Debug");
         FirebaseDatabase.DefaultInstance
     .GetReference("Dig/SharedWorld/")
-    .OrderByKey().LimitToLast(10)
+    .OrderByKey().LimitToLast(howManyEveryTime)
     .ValueChanged += GetNextXWorldResultDebug;
     }
 
