@@ -105,7 +105,6 @@ public class Program
     {
         var screen = new StringBuilder();
         ShowElement(scene.uiRoot.transform, 0, screen);
-        Transform world = scene.userWorld.transform;
         MiniCube[] blocks = scene.userWorld.GetComponentsInChildren<MiniCube>().Where(b => b.GetComponent<BoxCollider>() != null).ToArray();
         screen.AppendFormat(CultureInfo.InvariantCulture,
             "world: tracking {0}, command {1}, type {2}, blocks {3} ({4} hidden), items {5}, pets {6}, highlight {7}, torch {8}, recording {9}, keyboard {10}",

@@ -116,13 +116,10 @@ public class CubeGenerator : MonoBehaviour
             {
                 for (int x = 0; x < cubePerLine; x++)
                 {
-                    bool isInnerMost = false;
-
                     // The outermost shell is always type 3.
                     if (z < 1 || z > (cubePerLine - 2) || y < 1 || y > (cubePerLine - 2) || x < 1 || x > (cubePerLine - 2))
                     {
                         massGenCubeType = 3;//near outer raw use stone
-                        isInnerMost = true;
                     }
                     else if (z == 1 || z == (cubePerLine - 2) || y == 1 || y == (cubePerLine - 2) || x == 1 || x == (cubePerLine - 2))
                     {

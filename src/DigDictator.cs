@@ -134,7 +134,7 @@ public class DigDictator : MonoBehaviour {
         {
             // Spawn points are picked at random, so two pets can share a point.
             int chosenSpawn = Random.Range(0, petSpawnPositions.Length);
-            GameObject pet = Instantiate(petPrefab, petSpawnPositions[chosenSpawn].position, petSpawnPositions[chosenSpawn].rotation, petParent);
+            Instantiate(petPrefab, petSpawnPositions[chosenSpawn].position, petSpawnPositions[chosenSpawn].rotation, petParent);
             yield return new WaitForSeconds(delayBetween);
         }
     }

@@ -133,82 +133,47 @@ public class DigTutorial : MonoBehaviour
         BeginWelcomeInstruction();
 
         // WaitUntil polls once per frame. Only HandleFirstBlockPlacement sets this flag.
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasSpawnedFirstCube == condition;
-        });
+        yield return new WaitUntil(() => hasSpawnedFirstCube);
         // A pause after each action gives the player time to see the result before the next canvas
         // appears.
         yield return new WaitForSeconds(2);
 
         BeginToolboxOpenInstruction();
-        yield return new WaitUntil(() =>
-        {
-            bool condition = true;
-            return hasOpenedToolboxMenu == condition;
-        });
+        yield return new WaitUntil(() => hasOpenedToolboxMenu);
         // The toolbox step left only block 6 enabled, so this switch can only pick that block.
         BeginBlockSwitchInstruction();
-        yield return new WaitUntil(() =>
-        {
-            bool condition = true;
-            return hasChangedCubeType == condition;
-        });
+        yield return new WaitUntil(() => hasChangedCubeType);
         yield return new WaitForSeconds(0.5f);
         BeginSecondCubeInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasSpawnedSecondCube == condition;
-        });
+        yield return new WaitUntil(() => hasSpawnedSecondCube);
         yield return new WaitForSeconds(2);
 
         BeginInputSwitchInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasChangedInputCommand == condition;
-        });
+        yield return new WaitUntil(() => hasChangedInputCommand);
         yield return new WaitForSeconds(0.5f);
 
         BeginDestroyBlockInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasDestroyedFirstCube == condition;
-        });
+        yield return new WaitUntil(() => hasDestroyedFirstCube);
         yield return new WaitForSeconds(2);
 
         BeginReopenMenuSpecObjInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasReopenedMenuForSpecObj == condition;
-        });
+        yield return new WaitUntil(() => hasReopenedMenuForSpecObj);
         yield return new WaitForSeconds(0.5f);
 
         BeginChangeTabForSpecObjInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasChangedTabToSpecObj == condition;
-        });
+        yield return new WaitUntil(() => hasChangedTabToSpecObj);
         yield return new WaitForSeconds(0.5f);
 
         BeginSelectSpecObjInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasSelectedSpecObj == condition;
-        });
+        yield return new WaitUntil(() => hasSelectedSpecObj);
         yield return new WaitForSeconds(1f);
 
         BeginPlaceSpecObjInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasPlacedSpecObj == condition;
-        });
+        yield return new WaitUntil(() => hasPlacedSpecObj);
         yield return new WaitForSeconds(2f);
 
         BeginTutorialCompleteInstruction();
-        yield return new WaitUntil(() => {
-            bool condition = true;
-            return hasFinishedTutorial == condition;
-        });
+        yield return new WaitUntil(() => hasFinishedTutorial);
 
         // Restores full control once the final message is dismissed. That covers every registered
         // button, the input switch and all toolbar blocks, and it opens panel 0 with cube type 7
