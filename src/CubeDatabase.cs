@@ -454,7 +454,7 @@ public class CubeDatabase : MonoBehaviour {
 		// A world named "####" with an empty thumbnail is added after the rest to mark the end of
 		// the list.
 		WorldDescription endWorld = new WorldDescription();
-		endWorld.name = "####";
+		endWorld.name = WorldLoadUtility.WORLD_TERMINATION_STRING;
 		endWorld.thumbnail = new byte[0];
 		WorldLoadUtility.instance.AddWorld(endWorld);
 
@@ -505,7 +505,7 @@ public class CubeDatabase : MonoBehaviour {
 
 	public bool IsWorldShared(string worldName)
 	{
-		return PlayerPrefs.GetInt("Shared_" + worldName ) == 1 ? true : false;
+		return PlayerPrefs.GetInt("Shared_" + worldName ) == 1;
 	}
 
 	public void RecordWorldShared(string worldName)
