@@ -119,7 +119,7 @@ public class CubeDatabase : MonoBehaviour {
 		miniCubes.miniCubeInfos.Remove(miniCubeTp);
 	}
 
-	[ContextMenu(("ClearCube"))]
+	[ContextMenu("ClearCube")]
 	public void ClearCurrentCube()
 	{
 		lastLoadedWorld = new WorldDescription();

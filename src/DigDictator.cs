@@ -158,7 +158,7 @@ public class DigDictator : MonoBehaviour {
     }
 
     void HandleWorldLoadStateChange(bool isGenerating){
-        if(isGenerating == true){
+        if(isGenerating){
             instance.DisableGameControls();
         }else{
             // The same one-second delay applies after world generation.

@@ -27,8 +27,8 @@ public class DigTrackableEventHandler : MonoBehaviour {
         isTracking = true;
 
         // Adds layers 18 and 20 to the main camera's mask; lost tracking removes the same two.
-        Camera.main.cullingMask = (Camera.main.cullingMask | 1 << 18);
-        Camera.main.cullingMask = (Camera.main.cullingMask | 1 << 20);
+        Camera.main.cullingMask = Camera.main.cullingMask | 1 << 18;
+        Camera.main.cullingMask = Camera.main.cullingMask | 1 << 20;
         if (objectsToHide != null)
         {
             for (int i = 0; i < objectsToHide.Length; i++)
@@ -47,8 +47,8 @@ public class DigTrackableEventHandler : MonoBehaviour {
 
     void HandleTrackingLost () {
         isTracking = false;
-        Camera.main.cullingMask = (Camera.main.cullingMask & ~(1 << 18));
-        Camera.main.cullingMask = (Camera.main.cullingMask & ~(1 << 20));
+        Camera.main.cullingMask = Camera.main.cullingMask & ~(1 << 18);
+        Camera.main.cullingMask = Camera.main.cullingMask & ~(1 << 20);
 
         if (objectsToHide != null)
         {

@@ -110,7 +110,7 @@ public class LoadWorldPanel : GazeUIPanel
 		currentWorldsCount = WorldLoadUtility.instance.worlds.Count;
 		// Pulls the index back if the deleted world was last; e.g. deleting index 4 of 5 leaves 4
 		// worlds and index 3. With no worlds left it becomes -1, the autosave page.
-		currentWorldBrowserIndex = ((currentWorldBrowserIndex > currentWorldsCount - 1) ? (currentWorldsCount - 1) : currentWorldBrowserIndex);
+		currentWorldBrowserIndex = currentWorldBrowserIndex > currentWorldsCount - 1 ? currentWorldsCount - 1 : currentWorldBrowserIndex;
 		SetWorldData(currentWorldBrowserIndex);
 	}
 

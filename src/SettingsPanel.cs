@@ -22,7 +22,7 @@ public class SettingsPanel : GazeUIPanel
 	public override void Start()
 	{
         base.Start();
-        volumeDisplay.text = Mathf.RoundToInt((AudioManager.ins.GetVolume() * 100)).ToString();
+        volumeDisplay.text = Mathf.RoundToInt(AudioManager.ins.GetVolume() * 100).ToString();
 	}
 
 	public void ToggleRecording()
@@ -88,7 +88,7 @@ public class SettingsPanel : GazeUIPanel
 	{
 		AudioManager.ins.AdjustVolume(amount);
         // Volume is shown as a whole percentage; e.g. 0.756 displays as 76.
-        volumeDisplay.text = Mathf.RoundToInt((AudioManager.ins.GetVolume() * 100)).ToString();
+        volumeDisplay.text = Mathf.RoundToInt(AudioManager.ins.GetVolume() * 100).ToString();
     }
 
 	private void SetGraphics()
